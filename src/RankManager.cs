@@ -61,14 +61,14 @@ namespace Glow
 
             if (globalWorking == false && globalRankReady == false)
             {
-                timeTop = 5.0f;
+                timeGlobal = 5.0f;
 
                 LoadGlobalRank();
             }
 
             if (topWorking == false && topRankReady == false)
             {
-                timeGlobal = 5.0f;                
+                timeTop = 5.0f;                
                 LoadTopRank();
             }
         }

@@ -299,14 +299,18 @@ namespace Glow
 					// once toward the total even if it misses.
 					totalTaps++;
 					
-					// One press can pop several overlapping rects, and each one adds to
-					// accurateTaps. That means precision can exceed 100%.
+					// One press can pop several overlapping rects, but it adds to accurateTaps
+					// once, so precision stays at most 100%.
+					bool accurate = false;
 					foreach (var rect in rects) {
 						if (rect.IsAlive && rect.Intersects (touch.Position, 20 * GlowCore.ScreenScale)) {
-							accurateTaps++;
+							accurate = true;
 							AddTouchAnimation(touch.Position);
 							this.PopRect(rect);
 						}
+					}
+					if (accurate) {
+						accurateTaps++;
 					}
 				}
 			}

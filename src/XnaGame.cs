@@ -164,7 +164,7 @@ namespace Glow
             base.OnDeactivated(sender, args);
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             //Save progress
             GlowCore.SaveManager.Save();
