@@ -63,18 +63,23 @@ namespace Glow.Tests
     }
 
     /// <summary>
-    /// A game made as GlowActivity makes it, stepped 1/30 s a frame. Touches and keys go in where the
-    /// platform puts them.
+    /// The game as GlowActivity makes it, stepped 1/30 s a frame; each Play starts it again the way the
+    /// program starts (LoadContent). Touches and keys go in where the platform puts them. There is one game
+    /// for the whole run: MonoGame on Mesa's llvmpipe crashes with two games alive, and can hang closing
+    /// the display when the last one goes.
     /// </summary>
     sealed class Play : IDisposable
     {
         static readonly MethodInfo addTouch = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static,
             null, new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) }, null);
 
-        public GlowActivity Activity;
-        public XnaGame Game;
-        readonly List<Keys> keys = new List<Keys>();
-        TimeSpan total;
+        static GlowActivity activity;
+        static XnaGame game;
+        static readonly List<Keys> keys = new List<Keys>();
+        static TimeSpan total;
+
+        public GlowActivity Activity => activity;
+        public XnaGame Game => game;
 
         public Play(bool keepSave = false)
         {
@@ -85,10 +90,19 @@ namespace Glow.Tests
 
             GameThread.Run(() =>
             {
-                Activity = new GlowActivity();
-                Game = new XnaGame(Activity);
-                Game.RunOneFrame();
-                typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { keys });
+                if (game == null)
+                {
+                    activity = new GlowActivity();
+                    game = new XnaGame(activity);
+                    game.RunOneFrame();
+                    typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { keys });
+                }
+                else
+                {
+                    SetField(typeof(Game), game, "Deactivated", null);
+                    SetField(typeof(global::Android.App.Activity), activity, "<IsFinishing>k__BackingField", false);
+                    typeof(XnaGame).GetMethod("LoadContent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null);
+                }
             });
             Frames(2);
         }
@@ -203,19 +217,15 @@ namespace Glow.Tests
             return (T)field.GetValue(owner is Type ? null : owner);
         }
 
-        public static void SetField(object owner, string name, object value)
-        {
-            Type type = owner as Type ?? owner.GetType();
-            type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).SetValue(owner is Type ? null : owner, value);
-        }
+        public static void SetField(object owner, string name, object value) =>
+            SetField(owner as Type ?? owner.GetType(), owner is Type ? null : owner, name, value);
+
+        static void SetField(Type type, object owner, string name, object value) =>
+            type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).SetValue(owner, value);
 
         public void Dispose()
         {
-            GameThread.Run(() =>
-            {
-                MediaPlayer.Stop();
-                Game.Dispose();
-            });
+            GameThread.Run(MediaPlayer.Stop);
         }
     }
 
@@ -261,7 +271,7 @@ namespace Glow.Tests
             Start();
         }
 
-        static readonly HttpClient client = new HttpClient();
+        static readonly HttpClient client = new HttpClient { DefaultRequestHeaders = { ConnectionClose = true } };
 
         public static void Submit(Guid id, string name, int score)
         {

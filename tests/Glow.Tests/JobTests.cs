@@ -242,8 +242,8 @@ namespace Glow.Tests
             Assert.Equal("NEWNAME", GlowCore.SaveManager.PlayerName);
 
             Console.SetIn(new StringReader("abc\n"));
-            play.Tap(name.TargetPosition);
             name.Text = "NAME: ?";
+            play.Tap(name.TargetPosition);
             play.Until(() => name.Text != "NAME: ?");
             Assert.Equal("NAME: NEWNAME", name.Text);
 
