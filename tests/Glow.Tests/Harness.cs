@@ -279,7 +279,19 @@ namespace Glow.Tests
             {
                 ["id"] = id.ToString(), ["name"] = name, ["score"] = score.ToString(), ["auth"] = (~score & 0xfff).ToString(),
             });
-            client.PostAsync($"http://127.0.0.1:{Port}/vect/scoresubmit", form).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+            // Once in a few runs the first post after a restart ends with no answer; a second one goes through.
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    client.PostAsync($"http://127.0.0.1:{Port}/vect/scoresubmit", form).GetAwaiter().GetResult().EnsureSuccessStatusCode();
+                    return;
+                }
+                catch (HttpRequestException) when (attempt == 0)
+                {
+                    Thread.Sleep(100);
+                }
+            }
         }
 
         public static string[] Top() =>
