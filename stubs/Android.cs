@@ -1,7 +1,7 @@
 // Stand-in for the Android host (Xamarin.Android and MonoGame's Android activity), which cannot run here:
-// the game runs as a desktop MonoGame program, and these are only the members its files call. Finish ends
-// what the host says it ends with; StartActivity prints what Android would open; SetContentView lets the
-// mouse stand in for the touch screen.
+// the game runs as a desktop MonoGame program, and these are only the members its files call. Finish marks
+// the activity finishing and calls Activity.Finished, which the launcher sets to end the program;
+// StartActivity prints what Android would open; SetContentView lets the mouse stand in for the touch screen.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
