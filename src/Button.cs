@@ -52,7 +52,8 @@ namespace Glow
                 return;
             }
 
-            Vector2 halfSize = font.MeasureString(Text) * Scale / 2;
+            Vector2 size = font.MeasureString(Text);
+            Vector2 halfSize = size * ScaleFor(size) / 2;
 
             foreach (TouchLocation touch in GlowCore.InputManager.TouchLocations)
             {
@@ -79,12 +80,12 @@ namespace Glow
         {
             Vector2 size = font.MeasureString(Text);
             GlowCore.FontSpriteBatch.DrawString(font, Text, TargetPosition, (highlighted ? ColorHighlighted : Color) * transparency,
-                0, size / 2, Scale, SpriteEffects.None, 0);
+                0, size / 2, ScaleFor(size), SpriteEffects.None, 0);
         }
 
-        private float Scale
+        private float ScaleFor(Vector2 textSize)
         {
-            get { return FontSize * GlowCore.ScreenScale / font.MeasureString(Text).Y; }
+            return FontSize * GlowCore.ScreenScale / textSize.Y;
         }
     }
 }
