@@ -220,7 +220,8 @@ namespace Glow
                 }
             }
 
-            return globalRank[globalRank.Count - 1].Ranking + 1;
+            // With no score at or above the player's, the player is first.
+            return globalRank.Count == 0 ? 1 : globalRank[globalRank.Count - 1].Ranking + 1;
         }
 
         private bool IsPlayerInTop()
@@ -308,7 +309,7 @@ namespace Glow
                                 {
                                     using (StreamReader reader = new StreamReader(stream))
                                     {
-                                        topRank.Clear();
+                                        List<TopRankElement> list = new List<TopRankElement>(100);
 
                                         char[] lineSplitter = new char[] { '|' };                                        
 
@@ -326,7 +327,7 @@ namespace Glow
                                                     string name = splittedLine[1];
                                                     int score = int.Parse(splittedLine[2]);
 
-                                                    topRank.Add(new TopRankElement()
+                                                    list.Add(new TopRankElement()
                                                     {
                                                         ID = id,
                                                         Score = score,
@@ -337,6 +338,8 @@ namespace Glow
                                             }
                                         }
 
+                                        // Handed over whole, so the game never reads a list being filled.
+                                        topRank = list;
                                         topRankReady = true;
                                     }
                                 }
@@ -376,7 +379,7 @@ namespace Glow
                                 {
                                     using (StreamReader reader = new StreamReader(stream))
                                     {
-                                        globalRank.Clear();
+                                        List<GlobalRankElement> list = new List<GlobalRankElement>();
 
                                         char[] lineSplitter = new char[] { '|' };
 
@@ -395,7 +398,7 @@ namespace Glow
 
                                                     if (score >= GlowCore.SaveManager.BestScore)
                                                     {
-                                                        globalRank.Add(new GlobalRankElement()
+                                                        list.Add(new GlobalRankElement()
                                                         {
                                                             Score = score,
                                                             Ranking = ranking
@@ -406,6 +409,7 @@ namespace Glow
                                             }
                                         }
 
+                                        globalRank = list;
                                         globalRankReady = true;
                                     }
                                 }

@@ -113,7 +113,9 @@ namespace Glow
             {
                 using (IsolatedStorageFile storage = GetIsolatedStorage())
                 {
-                    using (var file = storage.CreateFile(SaveFilename))
+                    // Written beside the save and moved over it once whole, so a failed write
+                    // leaves the last save as it was.
+                    using (var file = storage.CreateFile(SaveFilename + ".tmp"))
                     {
                         using (var writer = new BinaryWriter(file))
                         {
@@ -130,6 +132,9 @@ namespace Glow
                             writer.Write(LastScoreSubmission.Ticks);
                         }
                     }  
+
+                    storage.DeleteFile(SaveFilename);
+                    storage.MoveFile(SaveFilename + ".tmp", SaveFilename);
                 }
             }
             catch { }

@@ -207,7 +207,8 @@ namespace Glow
             GraphicsDevice.SetRenderTarget(null);
 
             // The render target itself is kept as the stripes texture; it is rebuilt in
-            // ReloadContent after a device reset.
+            // ReloadContent after a device reset, and the one it replaces is freed.
+            stripes?.Dispose();
             stripes = renTar;
         }
     }

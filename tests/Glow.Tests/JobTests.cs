@@ -357,6 +357,7 @@ namespace Glow.Tests
             GameThread.Run(() => play.Game.GraphicsDevice.Reset());
             play.Frames(2);
             Assert.NotSame(stripes, Play.Field<Texture2D>(play.Game, "stripes"));
+            Assert.True(stripes.IsDisposed);
             Assert.False(Play.Field<bool>(play.Game, "needsReloadContent"));
         }
 

@@ -184,6 +184,10 @@ namespace Glow.Tests
             using var play = new Play();
             var save = GlowCore.SaveManager;
             play.Until(() => ScoreServer.Top().Length == 1);
+            // Empty lists, the player's score not in them yet: the player is first.
+            ScoreServer.Restart();
+            Assert.Equal(1, Load().GetPlayerRanking());
+
             ScoreServer.Submit(Guid.NewGuid(), "P1", 500);
             ScoreServer.Submit(Guid.NewGuid(), "P2", 300);
             ScoreServer.Submit(save.UniqueGUID, "ME", 200);
@@ -209,7 +213,8 @@ namespace Glow.Tests
         }
 
         /// <summary>
-        /// A server that answers the top list and never answers the global table.
+        /// A server that answers the top list at once and the global table only the third time it is asked;
+        /// the first asking then gets a late answer, only in part.
         /// </summary>
         [Fact]
         public void AListThatHangsIsAskedForAgainOnlyAfterItsTimeOut()
@@ -230,8 +235,13 @@ namespace Glow.Tests
                         string request = new StreamReader(stream).ReadLine();
                         if (request.Contains("score_total"))
                         {
-                            Interlocked.Increment(ref globalRequests);
-                            held.Add(client);
+                            if (Interlocked.Increment(ref globalRequests) < 3)
+                            {
+                                held.Add(client);
+                                continue;
+                            }
+                            stream.Write("HTTP/1.0 200 OK\r\nContent-Length: 15\r\n\r\n30|1\n20|2\n10|3\n"u8);
+                            client.Close();
                         }
                         else
                         {
@@ -255,6 +265,16 @@ namespace Glow.Tests
                 }
                 Assert.False(rank.IsReady);
                 Assert.Equal(2, globalRequests);
+
+                for (int frame = 0; frame < 3 * 30 && !rank.IsReady; frame++)
+                {
+                    rank.UpdateLoading(1 / 30f);
+                    Thread.Sleep(5);
+                }
+                Assert.True(rank.IsReady);
+                held[0].GetStream().Write("HTTP/1.0 200 OK\r\nContent-Length: 100\r\n\r\n5|1\n"u8);
+                Thread.Sleep(300);
+                Assert.Equal(4, rank.GetPlayerRanking());
             }
             finally
             {
